@@ -1,10 +1,8 @@
 using System.IO;
 using System.Management;
-using SysLocalLibrary;
-using DAL.QueryUtility;
 namespace MailMigrationWizard
 {
-    class MigrationSettings
+    partial class MigrationSettings
     {
         /// <summary>
         /// Shared by all users of the class; null until something assigns it.

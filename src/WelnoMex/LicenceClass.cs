@@ -13,6 +13,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using SysFrameworkUtils;
 using Environment = PrinoVex.Web.CustomerManagement.Client.Enums.Environment;
 
 namespace WelnoMex
