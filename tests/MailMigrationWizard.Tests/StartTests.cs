@@ -1,8 +1,6 @@
-using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using MailMigrationWizard;
 using SysFramework.Tools.SysButton;
 using WelnoMex;
 using WelnoMex.Models;
