@@ -35,7 +35,6 @@ namespace MailMigrationWizard
             MachineClockValidationResult objClockResult = MachineClockGuard.ValidateOrUpdate(SubscriptionHelper.GetProductId());
             if (!objClockResult.Success)
             {
-                LicenceClass.IsDemoVersion = true;
                 objActivationResult = ActivationResult.CreateFailure(objClockResult.Message, "The program runs as the demo version.", objClockResult.TamperDetected);
             }
             else
@@ -50,11 +49,11 @@ namespace MailMigrationWizard
                 }
                 else
                 {
-                    LicenceClass.IsDemoVersion = true;
                     objActivationResult = ActivationResult.CreateFailure("The licence could not be verified: the program runs as the demo version.", "Activate the product to use the full version.");
                 }
             }
 
+            LicenceClass.IsDemoVersion = !objActivationResult.Success;
             LicenceClass.CreateLicenceDetailsReport();
             return objActivationResult;
         }

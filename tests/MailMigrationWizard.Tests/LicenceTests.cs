@@ -118,7 +118,7 @@ namespace MailMigrationWizard.Tests
             }
         }
 
-        internal static string ReadLog()
+        private static string ReadLog()
         {
             using (FileStream objLog = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MailMigrationWizard.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (StreamReader objReader = new StreamReader(objLog))
