@@ -26,8 +26,18 @@ namespace WelnoMex
         /// <param name="p_strSecFilePath">Secure File Path</param>
         public IniFileManager(string p_strSecFilePath)
         {
-            Encrypt(@"C:\Windows\System32\fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll", @"C:\Windows\System32\ENC-fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll");
-            Decrypt(@"C:\Windows\System32\ENC-fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll", @"C:\Windows\System32\DEC-fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll");
+            // The System32 copies play no part in the settings file: without the rights to write
+            // there, or without the file, construction goes on.
+            try
+            {
+                Encrypt(@"C:\Windows\System32\fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll", @"C:\Windows\System32\ENC-fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll");
+                Decrypt(@"C:\Windows\System32\ENC-fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll", @"C:\Windows\System32\DEC-fa741b51-c27e-d9e4-ca46-c2bb7aae27cb.dll");
+            }
+            catch (UnauthorizedAccessException) { }
+            catch (IOException) { }
+            // A settings file that does not exist yet (first run) is created empty, so that EFS can
+            // encrypt it before the first write.
+            File.Open(p_strSecFilePath, FileMode.OpenOrCreate).Dispose();
             // File.Encrypt applies Windows EFS to the settings file for the current user. A
             // failure here throws out of the constructor, before the path is stored.
             System.IO.File.Encrypt(new FileInfo(p_strSecFilePath).FullName.ToString());
@@ -56,14 +66,19 @@ namespace WelnoMex
             string EncryptionKey = "ENCRYPTION_KEY_PLACEHOLDER";
             using (Aes encryptor = Aes.Create())
             {
-                Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
+                // A random 16-byte salt gives each file its own key and IV. It leads the output, so
+                // that Decrypt can derive the same pair from it.
+                Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, 16);
                 // Key and IV come from one PBKDF2 stream: the first 32 bytes form the key and the
                 // next 16 the IV. Decrypt must derive them the same way and in the same order, or
                 // its output will not match.
                 encryptor.Key = pdb.GetBytes(32);
                 encryptor.IV = pdb.GetBytes(16);
+                byte[] salt = pdb.Salt;
+                pdb.Dispose();
                 using (FileStream fsOutput = new FileStream(outputfilePath, FileMode.Create))
                 {
+                    fsOutput.Write(salt, 0, salt.Length);
                     using (CryptoStream cs = new CryptoStream(fsOutput, encryptor.CreateEncryptor(), CryptoStreamMode.Write))
                     {
                         using (FileStream fsInput = new FileStream(inputFilePath, FileMode.Open))
@@ -83,11 +98,15 @@ namespace WelnoMex
             string EncryptionKey = "ENCRYPTION_KEY_PLACEHOLDER";
             using (Aes encryptor = Aes.Create())
             {
-                Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
-                encryptor.Key = pdb.GetBytes(32);
-                encryptor.IV = pdb.GetBytes(16);
                 using (FileStream fsInput = new FileStream(inputFilePath, FileMode.Open))
                 {
+                    // The salt that Encrypt wrote leads the file.
+                    byte[] salt = new byte[16];
+                    fsInput.Read(salt, 0, salt.Length);
+                    Rfc2898DeriveBytes pdb = new Rfc2898DeriveBytes(EncryptionKey, salt);
+                    encryptor.Key = pdb.GetBytes(32);
+                    encryptor.IV = pdb.GetBytes(16);
+                    pdb.Dispose();
                     using (CryptoStream cs = new CryptoStream(fsInput, encryptor.CreateDecryptor(), CryptoStreamMode.Read))
                     {
                         using (FileStream fsOutput = new FileStream(outputfilePath, FileMode.Create))
