@@ -9,7 +9,7 @@ namespace SysFramework.Tools.SysButton
         /// Holds pointer to the parent window which need to be shifted.
         /// </summary>
         private Control m_parent;
-        private Point PanelMouseDownLocation;
+        private Point m_mouseDownLocation;
         internal bool m_movable;
         public bool Movable
         {
@@ -36,8 +36,8 @@ namespace SysFramework.Tools.SysButton
                         // Coordinates are relative to the label, which travels with the window, so
                         // the offset from the press point is the move. Pressed at X=10, now X=15:
                         // the window shifts 5 right.
-                        m_parent.Left += e.X - PanelMouseDownLocation.X;
-                        m_parent.Top += e.Y - PanelMouseDownLocation.Y;
+                        m_parent.Left += e.X - m_mouseDownLocation.X;
+                        m_parent.Top += e.Y - m_mouseDownLocation.Y;
                     }
                 }
             }
@@ -68,7 +68,7 @@ namespace SysFramework.Tools.SysButton
                 if (m_parent == null)
                     getParentForm(this.Parent);
                 if (e.Button == MouseButtons.Left)
-                    PanelMouseDownLocation = e.Location;
+                    m_mouseDownLocation = e.Location;
             }
         }
     }
