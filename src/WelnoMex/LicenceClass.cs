@@ -102,23 +102,23 @@ namespace WelnoMex
                     ICRMClient Client = CRMClientFactory.GetInstance(ServerMode, long.Parse(CustomerSettings.ProductID));
                     Client.AppToken = AppToken;
                     Client.ActivationKey = ActivationCode;
-                    MachineLicense OBjTest = new MachineLicense();
+                    MachineLicense objMachineLicense = new MachineLicense();
 
                     // Lower-casing makes replica IDs that differ only in case consume a single
                     // licence.
-                    OBjTest.ConsumptionID = FileReplica.ToLower();
-                    return Client.ActivateLicenseAsync(OBjTest).Result;
+                    objMachineLicense.ConsumptionID = FileReplica.ToLower();
+                    return Client.ActivateLicenseAsync(objMachineLicense).Result;
                 }).Result;
 
                 return ActivationResult;
             }
-            catch (AggregateException AggregateCall)
+            catch (AggregateException ex)
             {
                 // Failures inside Task.Run arrive wrapped in AggregateException. ErrorMSG keeps
                 // only the innermost message.
-                ErrorMSG = ExceptionMessages(AggregateCall);
+                ErrorMSG = ExceptionMessages(ex);
                 m_objLogFile.Error(ErrorMSG);
-                LoggingExceptions(AggregateCall);
+                LoggingExceptions(ex);
 
             }
             catch (WebException ex)
@@ -162,12 +162,12 @@ namespace WelnoMex
             {
                 // The report lives in a "workspace" folder next to the executable. The folder is
                 // created if absent.
-                string m_strWokringDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\workspace";
-                if (!Directory.Exists(m_strWokringDir))
+                string strWorkingDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\workspace";
+                if (!Directory.Exists(strWorkingDir))
                 {
-                    Directory.CreateDirectory(m_strWokringDir);
+                    Directory.CreateDirectory(strWorkingDir);
                 }
-                File_Path = m_strWokringDir + "\\LicenseDetails_Report.csv";
+                File_Path = strWorkingDir + "\\LicenseDetails_Report.csv";
                 // The header is written only when the file is new, so existing rows are never
                 // overwritten.
                 if (!System.IO.File.Exists(File_Path))
@@ -191,26 +191,26 @@ namespace WelnoMex
 
         }
         // This method is use to add license details of each conversion.
-        public static void AddLicenceDetailsReport(ExportLicenceReport m_ExportLicenceReport)
+        public static void AddLicenceDetailsReport(ExportLicenceReport p_objExportLicenceReport)
         {
             try
             {
                 // "License Quota Full." and a null status both map to "Not Activated ", trailing
                 // space included. Every other status maps to "Activated".
-                if ((m_ExportLicenceReport.Status == "License Quota Full.") || (m_ExportLicenceReport.Status == null))
+                if ((p_objExportLicenceReport.Status == "License Quota Full.") || (p_objExportLicenceReport.Status == null))
                 {
-                    m_ExportLicenceReport.Status = "Not Activated ";
+                    p_objExportLicenceReport.Status = "Not Activated ";
                 }
                 else
                 {
-                    m_ExportLicenceReport.Status = "Activated";
+                    p_objExportLicenceReport.Status = "Activated";
 
                 }
 
-                string csvFileData = m_ExportLicenceReport.FileName + "," + m_ExportLicenceReport.FileID + "," + m_ExportLicenceReport.Date + "," + m_ExportLicenceReport.Status + "," + System.Environment.NewLine;
+                string csvFileData = p_objExportLicenceReport.FileName + "," + p_objExportLicenceReport.FileID + "," + p_objExportLicenceReport.Date + "," + p_objExportLicenceReport.Status + "," + System.Environment.NewLine;
                 // The dictionary holds only the IDs read at load time, and this method does not
                 // add to it. A row is skipped only if its FileID was already in the file at load.
-                if (!LicenceDetailsCSV.ContainsKey(m_ExportLicenceReport.FileID))
+                if (!LicenceDetailsCSV.ContainsKey(p_objExportLicenceReport.FileID))
                 {
                     File.AppendAllText(File_Path, csvFileData);
                 }
@@ -221,7 +221,7 @@ namespace WelnoMex
             }
         }
 
-        public static void ReadLicensedetailsFile(string CSVFilePath, StreamWriter m_objExportlisenseDetails)
+        public static void ReadLicensedetailsFile(string CSVFilePath, StreamWriter p_objLicenseDetails)
         {
             try
             {
@@ -243,7 +243,7 @@ namespace WelnoMex
                     if (ISLinecnt == 1) continue;// Skip Header in Excel
                     // A duplicate ID or a line without a comma throws, which ends the load with
                     // only the earlier rows kept.
-                    LicenceDetailsCSV.Add(values[1].ToString(), m_objExportlisenseDetails);
+                    LicenceDetailsCSV.Add(values[1].ToString(), p_objLicenseDetails);
                 }
             }
 
