@@ -40,10 +40,10 @@ namespace WelnoMex
             File.Open(p_strSecFilePath, FileMode.OpenOrCreate).Dispose();
             // File.Encrypt applies Windows EFS to the settings file for the current user. A
             // failure here throws out of the constructor, before the path is stored.
-            System.IO.File.Encrypt(new FileInfo(p_strSecFilePath).FullName.ToString());
+            System.IO.File.Encrypt(new FileInfo(p_strSecFilePath).FullName);
             // The profile APIs look up a bare file name in the Windows directory, so the full path
             // is stored to keep reads and writes on the intended file.
-            m_strSecureFilePath = new FileInfo(p_strSecFilePath).FullName.ToString();
+            m_strSecureFilePath = new FileInfo(p_strSecFilePath).FullName;
         }
 
         /// <summary>

@@ -229,9 +229,7 @@ namespace WelnoMex
                 // at index 1 holds the File Replica ID.
                 LicenceDetailsCSV = new Dictionary<string, StreamWriter>();
 
-                string CSVUsers_Path = CSVFilePath;
-
-                IEnumerable<string> lines = File.ReadLines(CSVUsers_Path);
+                IEnumerable<string> lines = File.ReadLines(CSVFilePath);
                 //iterating through the CSV lines
                 foreach (string line in lines)
                 {
@@ -243,7 +241,7 @@ namespace WelnoMex
                     if (ISLinecnt == 1) continue;// Skip Header in Excel
                     // A duplicate ID or a line without a comma throws, which ends the load with
                     // only the earlier rows kept.
-                    LicenceDetailsCSV.Add(values[1].ToString(), p_objLicenseDetails);
+                    LicenceDetailsCSV.Add(values[1], p_objLicenseDetails);
                 }
             }
 
@@ -345,7 +343,6 @@ namespace WelnoMex
 
             try
             {
-                var log = LogManager.GetLogger("Licence Class");
                 // Each level logs its inner exception, tagged by type, so every exception below
                 // the top is logged once. The top one appears only through the
                 // TokenMalformedException branch, which logs the outer message.
@@ -355,44 +352,44 @@ namespace WelnoMex
                     if (exception.InnerException is SocketException)
                     {
                         if (exception.InnerException != null)
-                            log.Error("Socket Exception  " + exception.InnerException?.ToString() );
+                            m_objLogFile.Error("Socket Exception  " + exception.InnerException?.ToString() );
 
                     }
                     else if (exception.InnerException is AggregateException)
                     {
                         if (exception.InnerException != null)
-                            log.Error("AggregateException Exception " + exception.InnerException?.ToString());
+                            m_objLogFile.Error("AggregateException Exception " + exception.InnerException?.ToString());
 
                     }
                     else if (exception.InnerException is System.Net.Http.HttpRequestException)
                     {
                         if (exception.InnerException != null)
-                            log.Error("HttpRequestException Exception " + exception.InnerException?.ToString());
+                            m_objLogFile.Error("HttpRequestException Exception " + exception.InnerException?.ToString());
                     }
                     else if (exception.InnerException is KeyValidationException)
                     {
                         if (exception.InnerException != null)
-                            log.Error("KeyValidationException Exception " + exception.InnerException?.ToString());
+                            m_objLogFile.Error("KeyValidationException Exception " + exception.InnerException?.ToString());
                     }
                     else if (exception.InnerException is ArgumentNullException)
                     {
                         if (exception.InnerException != null)
-                            log.Error("ArgumentNullException Exception " + exception.InnerException?.ToString());
+                            m_objLogFile.Error("ArgumentNullException Exception " + exception.InnerException?.ToString());
                     }
                     else if (exception.InnerException is InvalidIssuerException)
                     {
                         if (exception.InnerException != null)
-                            log.Error("InvalidIssuerException Exception " + exception.InnerException?.ToString());
+                            m_objLogFile.Error("InvalidIssuerException Exception " + exception.InnerException?.ToString());
                     }
                     else if (exception.InnerException is TokenMalformedException)
                     {
-                           log.Error(exception.Message);
+                           m_objLogFile.Error(exception.Message);
 
                     }
                     else
                     {
                         if (exception.InnerException != null)
-                            log.Error(exception.InnerException);
+                            m_objLogFile.Error(exception.InnerException);
                     }
                 }
             }

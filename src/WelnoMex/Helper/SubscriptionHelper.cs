@@ -74,8 +74,6 @@ namespace WelnoMex.Helper
         {
 
 
-            Exception ex;
-            
             try
             {
                 ICRMClient crmClient = await GetCRMClientInstanceAsync(appToken, userAgent, activationCode);
@@ -84,9 +82,7 @@ namespace WelnoMex.Helper
 
                     if (crmClient != null)
                 {
-                    var validateKey = false;
-                    validateKey = Task.Run(async () => await crmClient.ValidateActivationKeyAsync()).Result;
-                    return validateKey;
+                    return Task.Run(async () => await crmClient.ValidateActivationKeyAsync()).Result;
                 }
                 else
                 {
@@ -98,9 +94,8 @@ namespace WelnoMex.Helper
                 
 
             }
-            catch (Exception exp)
+            catch (Exception ex)
             {
-                ex = exp;
                 m_objLogger.LogError("SubscriptionHelper", "IsLicenseValidAsync", ex.Message);
                 return false;
             }
@@ -142,10 +137,7 @@ namespace WelnoMex.Helper
                         if (date != null && DateTime.TryParseExact(date, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal,
                                             out DateTime serverTime))
                         {
-                            DateTime utcTime = serverTime.ToUniversalTime();
-
-
-                            return utcTime;
+                            return serverTime.ToUniversalTime();
 
 
 
