@@ -39,10 +39,10 @@ namespace MailMigrationWizard
             }
             else
             {
-                // The online check runs even without pad.pcf, so the log holds its answer.
+                // The online check comes first and runs even without pad.pcf, so the log holds its
+                // answer.
                 LicenceClass objLicence = new LicenceClass();
-                bool blnActivated = SubscriptionHelper.IsActivated();
-                if (objLicence.CheckValidPCFFile() && blnActivated)
+                if (objLicence.CheckValidPCFFile() && SubscriptionHelper.IsActivated())
                 {
                     LicenseQuota objQuota = objLicence.CheckQuotaDetails();
                     objActivationResult = ActivationResult.CreateSuccess(null, objQuota == null ? null : objQuota.Remaining + " of " + objQuota.Quota + " licences remaining.");
